@@ -71,7 +71,7 @@ namespace IFilterTextReader
                 var folders = includeProperties ? new[] { "word/", "xl/", "ppt/", "docProps/" } : new[] { "word/", "xl/", "ppt/" };
                 foreach (var entry in zip.Entries.Where(x => x.FullName.EndsWith(".xml") && folders.Any(x.FullName.StartsWith)))
                 {
-                    using var xmlReader = XmlReader.Create(entry.Open());
+                    using var xmlReader = XmlReader.Create(entry.Open(), new XmlReaderSettings { CloseInput = true });
                     while (xmlReader.Read())
                     {
                         if (xmlReader.NodeType is XmlNodeType.Text or XmlNodeType.CDATA)
