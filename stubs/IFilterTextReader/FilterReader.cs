@@ -38,7 +38,7 @@ namespace IFilterTextReader
 
             var task = Task.Run(read);
             if (options.ReaderTimeout == FilterReaderTimeout.TimeoutWithException
-                && Task.WhenAny(task, Task.Delay(options.Timeout)).Result != task)
+                && !((IAsyncResult)task).AsyncWaitHandle.WaitOne(options.Timeout))
             {
                 throw new IFFilterTimeout($"Reading {fileName} took longer than {options.Timeout} ms.");
             }
