@@ -311,9 +311,9 @@ namespace Namespace1
 
             // Clipboard access can collide with other processes; the COMException is swallowed so
             // a failed copy does not reach the global handler, which would shut the app down.
-            Clipboard.Clear();
             try
             {
+                Clipboard.Clear();
                 Clipboard.SetText(copyPath);
             }
             // かすかに発生する。

@@ -52,12 +52,14 @@ namespace Namespace1
                         // 暗号化ファイルでは IFilterTextReader.Exceptions.IFUnknownFormat Exception が発生します。
 
                         string content;
+                        var isFilterRead = false;
                         try
                         {
                             using (var sr = new IFilterTextReader.FilterReader(fullPath, "", options))
                             {
                                 content = sr.ReadToEnd();
                             }
+                            isFilterRead = true;
 
                             // A file the filter can read but without a match leaves
                             // contentSearchResult null, so it is also read as plain text below.
@@ -69,10 +71,13 @@ namespace Namespace1
 
                         if (contentSearchResult == null)
                         {
-                            // 10 MB を超えるファイルは、テキストとして読み込まない。
+                            // 10 MB を超えるファイルは、テキストとして読み込まない。フィルターで読めたファイルは確認済み。
                             if (fileInfo.Length > 10000000)
                             {
-                                errorMessage = "ファイル内容を確認できませんでした(ファイル容量超過)。";
+                                if (!isFilterRead)
+                                {
+                                    errorMessage = "ファイル内容を確認できませんでした(ファイル容量超過)。";
+                                }
                             }
                             else
                             {

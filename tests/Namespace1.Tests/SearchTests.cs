@@ -93,17 +93,30 @@ namespace Namespace1.Tests
         }
 
         [Fact]
-        public void ContentSearch_FileOverTenMillionBytesWithoutMatch_GivesTooLargeError()
+        public void ContentSearch_FileOverTenMillionBytesWithoutMatch_GivesTooLargeError_UnlessTheFilterReadIt()
         {
             var fullPath = Path.Combine(_location, "big.txt");
             using (var stream = File.Create(fullPath))
             {
                 stream.SetLength(10000001);
             }
+            var docx = new MemoryStream();
+            using (var zip = new ZipArchive(docx, ZipArchiveMode.Create, true))
+            {
+                using (var writer = new StreamWriter(zip.CreateEntry("word/document.xml").Open()))
+                {
+                    writer.Write("<w:document xmlns:w=\"urn:w\"><w:body/></w:document>");
+                }
+                using (var stream = zip.CreateEntry("word/media/big.bin", CompressionLevel.NoCompression).Open())
+                {
+                    stream.Write(new byte[10000001]);
+                }
+            }
 
             var result = SearchUtility.Search(new FileInfo(fullPath), _location, "KEY", StringComparison.CurrentCultureIgnoreCase, true)!;
 
             Assert.Equal("ファイル内容を確認できませんでした(ファイル容量超過)。", result.ErrorMessage);
+            Assert.Null(SearchFile("big.docx", docx.ToArray(), "KEY", true));
         }
 
         [Fact]
