@@ -1,33 +1,34 @@
 using System;
 using System.Windows;
+using System.Windows.Threading;
 
 namespace Namespace1
 {
     /// <summary>
     /// App.xaml の相互作用ロジック
     /// </summary>
-    public partial class App : System.Windows.Application
+    public partial class App : Application
     {
         /// <summary>
         /// Application-level events, such as Startup, Exit, and DispatcherUnhandledException
         /// can be handled in this class.
         /// </summary>
-        private void Application_Startup(object sender, System.Windows.StartupEventArgs e)
+        private void Application_Startup(object sender, StartupEventArgs e)
         {
             // Registered at startup so that any exception escaping a UI-thread handler reaches the
             // handler below instead of the default WPF crash path.
-            base.DispatcherUnhandledException += new System.Windows.Threading.DispatcherUnhandledExceptionEventHandler(Application_DispatcherUnhandledException);
+            DispatcherUnhandledException += Application_DispatcherUnhandledException;
         }
 
         private void Application_Exit(object sender, ExitEventArgs e)
         {
-            base.DispatcherUnhandledException -= new System.Windows.Threading.DispatcherUnhandledExceptionEventHandler(Application_DispatcherUnhandledException);
+            DispatcherUnhandledException -= Application_DispatcherUnhandledException;
         }
 
         /// <summary>
         /// Application.DispatcherUnhandledException イベントのハンドラ
         /// </summary>
-        private void Application_DispatcherUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
+        private void Application_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
             // Marking the exception handled first stops WPF from tearing the process down before
             // the message is shown; the app is then closed explicitly.
@@ -49,12 +50,12 @@ namespace Namespace1
         /// With no main message, the outermost exception's text becomes the headline and only its
         /// inner exceptions are listed as details, so that text is not shown twice.
         /// </summary>
-        public static void ShowErrorMessage(Exception exception1, string mainMessage = "")
+        public static void ShowErrorMessage(Exception exception, string mainMessage = "")
         {
-            if (mainMessage == "" && exception1 != null)
+            if (mainMessage == "" && exception != null)
             {
-                mainMessage = exception1.Message;
-                exception1 = exception1.InnerException;
+                mainMessage = exception.Message;
+                exception = exception.InnerException;
             }
             if (mainMessage == "")
             {
@@ -63,10 +64,10 @@ namespace Namespace1
 
             var sb = new System.Text.StringBuilder();
             // Walks the whole InnerException chain, one message per line, outermost first.
-            while (exception1 != null)
+            while (exception != null)
             {
-                sb.AppendLine(exception1.Message);
-                exception1 = exception1.InnerException;
+                sb.AppendLine(exception.Message);
+                exception = exception.InnerException;
             }
 
             var message = mainMessage;
