@@ -18,16 +18,10 @@ namespace Namespace1
             StringComparison stringComparison,
             bool isWithContent)
         {
-            var pathGaitouStart = -1;
-
             var fullPath = fileOrFolder.FullName;
             // The search starts at location.Length, so a match inside the chosen folder's own path
             // is never reported.
-            var gaitouIndex1 = fullPath.IndexOf(searchWord, location.Length, stringComparison);
-            if (gaitouIndex1 != -1)
-            {
-                pathGaitouStart = gaitouIndex1;
-            }
+            var pathGaitouStart = fullPath.IndexOf(searchWord, location.Length, stringComparison);
 
             var errorMessage = "";
 
