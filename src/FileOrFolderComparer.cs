@@ -64,13 +64,13 @@ namespace Namespace1
             }
 
             // フォルダであれば、フォルダを先にする
-            var isFolder = aPath.EndsWith('\\');
-            var isFolder2 = bPath.EndsWith('\\');
-            if (isFolder && !isFolder2)
+            var isAFolder = aPath.EndsWith('\\');
+            var isBFolder = bPath.EndsWith('\\');
+            if (isAFolder && !isBFolder)
             {
                 return -1;
             }
-            else if (!isFolder && isFolder2)
+            else if (!isAFolder && isBFolder)
             {
                 return 1;
             }

@@ -86,13 +86,13 @@ namespace Namespace1
 
         private void SansyouButton_Click(object sender, RoutedEventArgs e)
         {
-            var openFileDialog = new OpenFolderDialog();
-            openFileDialog.Multiselect = false;
-            openFileDialog.InitialDirectory = SearchLocationTextBox.Text;
+            var openFolderDialog = new OpenFolderDialog();
+            openFolderDialog.Multiselect = false;
+            openFolderDialog.InitialDirectory = SearchLocationTextBox.Text;
 
             try
             {
-                if (openFileDialog.ShowDialog() != true)
+                if (openFolderDialog.ShowDialog() != true)
                 {
                     return;
                 }
@@ -100,15 +100,15 @@ namespace Namespace1
             catch (ArgumentException)
             {
                 // 作成前のフォルダの場合、InitialDirectory 引数の場所を変えないと、ファイル選択画面を表示できないため、条件分岐。
-                openFileDialog.InitialDirectory = "";
+                openFolderDialog.InitialDirectory = "";
 
-                if (openFileDialog.ShowDialog() != true)
+                if (openFolderDialog.ShowDialog() != true)
                 {
                     return;
                 }
             }
 
-            SearchLocationTextBox.Text = openFileDialog.FolderName;
+            SearchLocationTextBox.Text = openFolderDialog.FolderName;
         }
 
         private async void SearchButton_Click(object sender, RoutedEventArgs e)
@@ -131,7 +131,7 @@ namespace Namespace1
             if (location == "" || false == Directory.Exists(location))
             {
                 DisplaySinkouStatus("");
-                _ = MessageBox.Show(this, $"検索場所には、存在するフォルダのパスを指定してください。");
+                _ = MessageBox.Show(this, "検索場所には、存在するフォルダのパスを指定してください。");
                 _isSyorityuu = false;
                 SetEnableDisable();
                 return;
@@ -159,7 +159,7 @@ namespace Namespace1
             var isWithContent = WithContentCheckBox.IsChecked == true;
             // The whole tree is listed on the UI thread before the background work starts, so
             // Count is known for the progress text.
-            var fileOrFolders2 = GetFileOrFolders(location);
+            var fileOrFolders = GetFileOrFolders(location);
 
             // Needed before Shift_JIS can be used on .NET 8; the static Shift_JIS encoding in
             // SearchUtility is created on first use of that class, which happens after this call.
@@ -176,7 +176,7 @@ namespace Namespace1
             {
                 var index = 0;
                 var sw = Stopwatch.StartNew();
-                foreach (var fileOrFolder in fileOrFolders2)
+                foreach (var fileOrFolder in fileOrFolders)
                 {
                     index++;
 
@@ -207,7 +207,7 @@ namespace Namespace1
                         }
                         Dispatcher.Invoke(new Action(() =>
                         {
-                            DisplaySinkouStatus("検索中..." + index.ToString() + "/" + fileOrFolders2.Count.ToString());
+                            DisplaySinkouStatus("検索中..." + index.ToString() + "/" + fileOrFolders.Count.ToString());
                         }));
                     }
                 }
@@ -284,12 +284,12 @@ namespace Namespace1
             {
                 try
                 {
-                    var process1 = new Process();
-                    process1.StartInfo = new ProcessStartInfo(searchResult.FullPath)
+                    var process = new Process();
+                    process.StartInfo = new ProcessStartInfo(searchResult.FullPath)
                     {
                         UseShellExecute = true
                     };
-                    process1.Start();
+                    process.Start();
                 }
                 // 実行ファイルが開く対象のファイルを指定しなかった場合に発生
                 catch (System.ComponentModel.Win32Exception)
@@ -365,25 +365,25 @@ namespace Namespace1
             }
 
             // 名前でソートする
-            var fileorfolderList = fileOrFolders.ToList();
-            fileorfolderList.Sort(new FileOrFolderComparer());
+            var fileOrFolderList = fileOrFolders.ToList();
+            fileOrFolderList.Sort(new FileOrFolderComparer());
 
-            var fileOrFolders2 = new List<FileSystemInfo>();
-            foreach (var fileOrFolder in fileorfolderList)
+            var allFileOrFolders = new List<FileSystemInfo>();
+            foreach (var fileOrFolder in fileOrFolderList)
             {
                 // ファイルかフォルダ自身を先に追加する
-                fileOrFolders2.Add(fileOrFolder);
+                allFileOrFolders.Add(fileOrFolder);
 
                 // その後でフォルダ内のファイルを追加する
                 if (fileOrFolder is DirectoryInfo)
                 {
                     // Recursive: a very deep tree uses one stack frame per level.
-                    fileOrFolders2.AddRange(GetFileOrFolders(fileOrFolder.FullName));
+                    allFileOrFolders.AddRange(GetFileOrFolders(fileOrFolder.FullName));
                 }
             }
 
             // 一つの配列にして、返す。
-            return fileOrFolders2;
+            return allFileOrFolders;
         }
     }
 }

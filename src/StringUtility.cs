@@ -5,14 +5,14 @@ namespace Namespace1
 {
     public static class StringUtility
     {
-        public static string CleanString(string s1)
+        public static string CleanString(string text)
         {
             // Environment.NewLine is replaced first so a CRLF pair becomes one gap of two spaces,
             // not two gaps.
-            s1 = s1.Replace(Environment.NewLine, "  ");
-            s1 = s1.Replace("\n", "  ");
-            s1 = s1.Replace("\r", "  ");
-            return s1;
+            text = text.Replace(Environment.NewLine, "  ");
+            text = text.Replace("\n", "  ");
+            text = text.Replace("\r", "  ");
+            return text;
         }
 
         /// <summary>
